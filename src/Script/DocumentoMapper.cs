@@ -1,0 +1,55 @@
+using UnityEngine;
+
+public static class DocumentoMapper
+{
+    public static AltaOModificacionDocumentoViewModel ConvertirADocumentoViewModel(Documento documento)
+    {
+        return new AltaOModificacionDocumentoViewModel
+        {
+            Id = documento.Id,
+            RutEmisor = documento.RutEmisor,
+            NombreEmisor = documento.NombreEmisor,
+            RutReceptor = documento.RutReceptor,
+            NombreReceptor = documento.NombreReceptor,
+
+            GiroEmisor = documento.GiroEmisor,
+            GiroReceptor = documento.GiroReceptor,
+
+            ComunaEmisor = documento.ComunaEmisor,
+            ComunaReceptor = documento.ComunaReceptor,
+
+            CiudadEmisor = documento.CiudadEmisor,
+            CiudadReceptor = documento.CiudadReceptor,
+
+            DireccionEmisor = documento.DireccionEmisor,
+            DireccionReceptor = documento.DireccionReceptor,
+
+            EmailEmisor = documento.EmailEmisor,
+            EmailReceptor = documento.EmailReceptor,
+
+            TelefonoEmisor = documento.TelefonoEmisor,
+            TelefonoReceptor = documento.TelefonoReceptor,
+
+            IdVendedor = documento.IdVendedor,
+            NombreVendedor = documento.NombreVendedor,
+
+            Comentarios = documento.Comentarios,
+            TotalDescuentos = documento.TotalDescuentos ?? 0,
+
+            Neto = documento.Neto,
+            Iva = documento.Iva,
+            Total = documento.Total,
+
+            FechaVencimiento = documento.FechaVencimiento,
+            IdTipoDocumento = documento.IdTipoDocumento,
+            IdSucursal = documento.IdSucursal,
+            IdTipoCliente = documento.IdTipoCliente,
+
+
+
+            //Lista de detalles --> Items
+            ListaItem = documento.ListaItem
+        };
+    }
+
+}
