@@ -26,7 +26,7 @@ public partial class ApiController : MonoBehaviour
 
         string Clientes = ClientesRequest.downloadHandler.text;
 
-        DataManager.clienteConsultado = null;
+        DataManager.Instance.clienteConsultado = null;
         try
         {
             var N = (JSONObject)JSON.Parse(Clientes);
@@ -58,7 +58,7 @@ public partial class ApiController : MonoBehaviour
                     id_contacto = N["objetoGenerico"]["id_contacto"]
                 };
 
-                DataManager.clienteConsultado = nuevo;
+                DataManager.Instance.clienteConsultado = nuevo;
 
                 OffCargaScreen.Raise();
                 RespuestaConsultaCliente.Raise(N["mensaje"]);

@@ -192,6 +192,7 @@ public class POSProductosHandler : MonoBehaviour
             .OrderBy(p => ObtenerValorNumericoDeDescripcion(p.DescripcionProducto))
             .ThenBy(p => p.DescripcionProducto)
             .ToList();
+        DataManager.Instance.productosFiltradosIds = productosActuales.Select(p => p.Id).ToList();
 
         ActualizarPagina();
     }
