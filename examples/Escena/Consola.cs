@@ -23,9 +23,11 @@ public sealed class Consola
   pantallas                         lista las pantallas y si están abiertas
   abrir PANTALLA | cerrar PANTALLA  muestra u oculta el panel (OnEnable / OnDisable)
   ver PANTALLA[:N]                  lo que muestra: textos, campos, dropdowns, botones y filas
-  escribir PANTALLA[:N] CAMPO TEXTO escribe en un campo (o elige la opción N / de ese texto en un dropdown)
+  escribir PANTALLA[:N] CAMPO TEXTO escribe el resto de la línea, tal cual, en un campo
+                                    (en un dropdown elige la opción con ese texto o ese número)
   pulsar PANTALLA[:N] BOTON         pulsa un botón (si está activo)
-  llamar PANTALLA[:N] METODO [ARGS] llama a un método público, como el On Click de un botón
+  llamar PANTALLA[:N] METODO [ARGS] llama a un método público, como el On Click de un botón; un argumento
+                                    modelo se escribe Campo=valor,Campo=valor y una fecha dd-MM-yyyy
   tecla TECLA                       presiona una tecla un cuadro (Return, KeypadEnter, Tab, Escape)
   salir";
 
@@ -48,7 +50,7 @@ public sealed class Consola
                 case "abrir": Pantalla(partes[1]).gameObject.SetActive(true); break;
                 case "cerrar": Pantalla(partes[1]).gameObject.SetActive(false); break;
                 case "ver": Ver(Objetivo(partes[1])); break;
-                case "escribir": Escribir(Objetivo(partes[1]), partes[2], string.Join(" ", partes.Skip(3))); break;
+                case "escribir": Escribir(Objetivo(partes[1]), partes[2], Regex.Match(linea, @"^\s*\S+\s+\S+\s+\S+\s?(.*)$").Groups[1].Value); break;
                 case "pulsar": Pulsar(Objetivo(partes[1]), partes[2]); break;
                 case "llamar": Llamar(Objetivo(partes[1]), partes[2], partes.Skip(3).ToList()); break;
                 case "tecla": Motor.PresionarTecla(Enum.Parse<KeyCode>(partes[1], true)); break;
@@ -146,6 +148,18 @@ public sealed class Consola
         if (t == typeof(DateTime)) return DateTime.ParseExact(texto, "dd-MM-yyyy", CultureInfo.InvariantCulture);
         if (t == typeof(List<int>)) return texto.Split(',').Select(int.Parse).ToList();
         if (t.IsEnum) return Enum.Parse(t, texto, true);
+        if (t.IsClass)
+        {
+            // Un modelo como Campo=valor,Campo=valor (por ejemplo IdCredito=1,Cupo=600000).
+            var modelo = Activator.CreateInstance(t);
+            foreach (var par in texto.Split(',').Select(p => p.Split('=', 2)))
+            {
+                var f = t.GetField(par[0].Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)
+                        ?? throw new ArgumentException($"{t.Name} no tiene el campo '{par[0]}'.");
+                f.SetValue(modelo, Convertir(par[1].Trim(), f.FieldType));
+            }
+            return modelo;
+        }
         return System.Convert.ChangeType(texto, t, CultureInfo.InvariantCulture);
     }
 

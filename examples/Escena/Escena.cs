@@ -122,6 +122,9 @@ public sealed class Escena
         api.RespuestaAbonosCreditoDia.OnEventRaised += abonos.ListaAbonosRecibidas;
         api.RespuestaAbonosCreditoMes.OnEventRaised += abonos.ListaAbonosRecibidas;
 
+        // El dropdown de subcategorías aplica los filtros (en la escena, su On Value Changed).
+        pos.FiltroSubcategorias.onValueChanged.AddListener(_ => pos.AplicarFiltros());
+
         // Eventos de las filas → su receptor.
         Evento<GameEventIntIntSO>("AgregarProductoACarro").OnEventRaised += Get<PosHandler>().AgregarProductoACarro;
         Evento<GameEventIntSO>("SeleccionarVoucher").OnEventRaised += Get<CotizacionesHandler>().CargarCotizacion;

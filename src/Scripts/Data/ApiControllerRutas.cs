@@ -264,8 +264,9 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(EnviarSolicitud(ALTA_TIPO_SERVICIO, RequestType.POST, model, response =>
         {
             TipoServicio tipo = Leer<TipoServicio>(response["objetoGenerico"]);
-            DataManager.Instance.tiposServicios.RemoveAll(t => t.Id == tipo.Id);
-            DataManager.Instance.tiposServicios.Add(tipo);
+            int indice = DataManager.Instance.tiposServicios.FindIndex(t => t.Id == tipo.Id);
+            if (indice >= 0) DataManager.Instance.tiposServicios[indice] = tipo;
+            else DataManager.Instance.tiposServicios.Add(tipo);
             Modal.Raise(response["mensaje"]);
             RespuestaTipoServicio.Raise();
         }));
