@@ -20,6 +20,7 @@ public sealed class Tienda : IDisposable
 
     public Tienda()
     {
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
         var escucha = new TcpListener(IPAddress.Loopback, 0);
         escucha.Start();
         int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;

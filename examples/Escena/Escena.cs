@@ -39,7 +39,7 @@ public sealed class Escena
 
     public T Evento<T>(string nombre) where T : ScriptableObject => (T)Evento(nombre, typeof(T));
 
-    private ScriptableObject Evento(string nombre, Type tipo)
+    public ScriptableObject Evento(string nombre, Type tipo)
     {
         if (!Eventos.TryGetValue(nombre, out var so))
         {
