@@ -28,7 +28,7 @@ public sealed class Consola
   pulsar PANTALLA[:N] BOTON         pulsa un botón (si está activo)
   llamar PANTALLA[:N] METODO [ARGS] llama a un método público, como el On Click de un botón; un argumento
                                     modelo se escribe Campo=valor,Campo=valor y una fecha dd-MM-yyyy
-  tecla TECLA                       presiona una tecla un cuadro (Return, KeypadEnter, Tab, Escape)
+  tecla TECLA                       presiona una tecla un cuadro (Return, KeypadEnter, Tab)
   salir";
 
     /// <summary>Ejecuta un comando; devuelve false para salir.</summary>

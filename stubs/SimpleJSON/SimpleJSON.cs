@@ -102,7 +102,6 @@ namespace SimpleJSON
     {
         private readonly List<JSONNode> nodos = new List<JSONNode>();
         public void Add(JSONNode n) => nodos.Add(n);
-        public int Count => nodos.Count;
         public override IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() => nodos.Select(n => new KeyValuePair<string, JSONNode>(string.Empty, n)).GetEnumerator();
         internal override object AObjeto() => nodos.Select(n => n.AObjeto()).ToList();
     }

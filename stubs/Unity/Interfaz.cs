@@ -17,10 +17,7 @@ namespace UnityEngine.UI
         public Color color = Color.white;
     }
 
-    public class Toggle : MonoBehaviour
-    {
-        public bool isOn;
-    }
+    public class Toggle : MonoBehaviour { }
 }
 
 namespace TMPro

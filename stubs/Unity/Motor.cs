@@ -105,7 +105,6 @@ namespace UnityEngine
         {
             WaitForSeconds w => DateTime.UtcNow >= w.hasta,
             AsyncOperation op => op.isDone,
-            Coroutine otra => otra.terminada,
             _ => true
         };
 
@@ -164,7 +163,7 @@ namespace UnityEngine
             foreach (var obj in lista)
             {
                 var go = obj as GameObject ?? (obj as Component)?.gameObject;
-                if (go == null) continue;
+                if (go == null) continue;   // ya destruido
                 if (obj is GameObject) { DestruirArbol(go); go.transform.SetParent(null); }
                 else if (obj is MonoBehaviour mb) DestruirComponente(mb);
             }
@@ -323,9 +322,8 @@ namespace UnityEngine
 
         private static GameObject Hijo(Component c, string nombre)
         {
-            var go = new GameObject(nombre) { esPrefab = true };
+            var go = new GameObject(nombre);
             go.transform.SetParent(c.transform);
-            go.esPrefab = false;
             return go;
         }
 

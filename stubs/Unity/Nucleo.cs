@@ -160,7 +160,7 @@ namespace UnityEngine
         public static int Clamp(int valor, int min, int max) => Math.Max(min, Math.Min(max, valor));
     }
 
-    public enum KeyCode { None, Tab, Return, Escape, KeypadEnter }
+    public enum KeyCode { Tab, Return, KeypadEnter }
 
     public static class Input
     {

@@ -28,46 +28,42 @@ namespace UnityEngine.Networking
     {
         private static readonly HttpClient cliente = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
         private readonly HttpRequestMessage mensaje;
+        private string tipoContenido;
         public UploadHandler uploadHandler;
         public DownloadHandler downloadHandler;
-        public string url { get; }
-        public string method { get; }
-        public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method)
         {
-            this.url = url;
-            this.method = method;
             mensaje = new HttpRequestMessage(new HttpMethod(method), url);
         }
 
         public void SetRequestHeader(string nombre, string valor)
         {
-            if (!nombre.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) mensaje.Headers.TryAddWithoutValidation(nombre, valor);
+            if (nombre.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) tipoContenido = valor;
+            else mensaje.Headers.TryAddWithoutValidation(nombre, valor);
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (uploadHandler != null)
-                mensaje.Content = new ByteArrayContent(uploadHandler.datos) { Headers = { { "Content-Type", "application/json" } } };
+            {
+                mensaje.Content = new ByteArrayContent(uploadHandler.datos);
+                if (tipoContenido != null) mensaje.Content.Headers.TryAddWithoutValidation("Content-Type", tipoContenido);
+            }
             return new UnityWebRequestAsyncOperation { tarea = Enviar() };
         }
 
         private async Task Enviar()
         {
+            // Si no hay respuesta (servidor caído), downloadHandler.text queda vacío, como en Unity.
             try
             {
                 using var respuesta = await cliente.SendAsync(mensaje).ConfigureAwait(false);
-                responseCode = (long)respuesta.StatusCode;
                 var cuerpo = await respuesta.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                 if (downloadHandler != null) downloadHandler.datos = cuerpo;
-                if (!respuesta.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode;
             }
-            catch (Exception e)
-            {
-                error = e.Message;
-            }
+            catch (HttpRequestException) { }
+            catch (TaskCanceledException) { }
         }
 
         public void Dispose() => mensaje.Dispose();
