@@ -104,8 +104,7 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
-                if (this is MonoBehaviour mb && gameObject != null && gameObject.EnEscena && gameObject.activeInHierarchy)
-                    Motor.Llamar(mb, value ? "OnEnable" : "OnDisable");
+                if (this is MonoBehaviour mb && gameObject != null) Motor.Actualizar(mb);
             }
         }
     }
