@@ -232,21 +232,22 @@ public partial class ApiController : MonoBehaviour
     public void ObtenerDocumentosPorTipoYSucursal(int idSucursal, int idTipoDocumento)
     {
         var model = new DocumentosPorTipoViewModel { IdSucursal = idSucursal, IdTipoDocumento = idTipoDocumento };
-        StartCoroutine(EnviarSolicitud(DOCUMENTOS_POR_TIPO, RequestType.POST, model, response =>
-        {
-            DataManager.Instance.documentos = Leer<List<Documento>>(response["objetoGenerico"]);
-            RespuestaDocumentosPorTipo.Raise();
-        }));
+        StartCoroutine(SolicitarDocumentos(DOCUMENTOS_POR_TIPO, model, RespuestaDocumentosPorTipo));
     }
 
     public void ObtenerDocumentosPorTipos(int idSucursal, List<int> tipos)
     {
         var model = new DocumentosPorTiposViewModel { IdSucursal = idSucursal, IdTiposDocumento = tipos };
-        StartCoroutine(EnviarSolicitud(DOCUMENTOS_POR_TIPOS, RequestType.POST, model, response =>
+        StartCoroutine(SolicitarDocumentos(DOCUMENTOS_POR_TIPOS, model, RespuestaDocumentosPorTipos));
+    }
+
+    private IEnumerator SolicitarDocumentos(string ruta, object model, GameEventSO respuesta)
+    {
+        return EnviarSolicitud(ruta, RequestType.POST, model, response =>
         {
             DataManager.Instance.documentos = Leer<List<Documento>>(response["objetoGenerico"]);
-            RespuestaDocumentosPorTipos.Raise();
-        }));
+            respuesta.Raise();
+        });
     }
 
     public void AnularPago(int numeroDocumento, string motivo)
