@@ -42,13 +42,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void CambioDeActividad(GameObject go, bool activo)
-        {
-            foreach (var c in go.componentes.OfType<MonoBehaviour>().ToList()) Actualizar(c);
-            foreach (var hijo in go.transform.hijos.ToList())
-                if (hijo.gameObject.activeSelf) CambioDeActividad(hijo.gameObject, activo);
-        }
-
         internal static void Actualizar(MonoBehaviour mb)
         {
             var go = mb.gameObject;
@@ -258,7 +251,8 @@ namespace UnityEngine
             ActualizarArbol(go);
         }
 
-        private static void ActualizarArbol(GameObject go)
+        // Awake/OnEnable/OnDisable de un árbol cuyo estado activo cambió.
+        internal static void ActualizarArbol(GameObject go)
         {
             foreach (var mb in go.componentes.OfType<MonoBehaviour>().ToList()) Actualizar(mb);
             foreach (var hijo in go.transform.hijos.ToList()) ActualizarArbol(hijo.gameObject);

@@ -53,7 +53,7 @@ namespace UnityEngine
             if (valor == activeSelf) return;
             bool antes = activeInHierarchy;
             activeSelf = valor;
-            if (EnEscena && antes != activeInHierarchy) Motor.CambioDeActividad(this, activeInHierarchy);
+            if (EnEscena && antes != activeInHierarchy) Motor.ActualizarArbol(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -74,7 +74,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
     public class Transform : Component
@@ -116,10 +115,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator rutina) => Motor.IniciarCorrutina(this, rutina);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = typeof(T).Name };
-    }
+    public class ScriptableObject : Object { }
 
     public sealed class Coroutine
     {
