@@ -46,6 +46,20 @@ public class VentaTests
         Assert.True(Activo(pos, "botonPaginaAnterior"));
     }
 
+    [Fact]
+    public void FiltrarDesdeOtraPaginaMuestraLaPrimeraConElTotalFiltrado()
+    {
+        using var t = new Tienda();
+        FijarPorPagina(t.Get<POSProductosHandler>(), 2);
+        var pos = t.Abrir<POSProductosHandler>();
+        Hacer(pos.SiguientePagina);
+        Escribir(pos, "searchCodigo", "BA*");
+
+        Assert.Equal(new[] { "BA-400", "BA-450" }, Codigos(pos));
+        Assert.Equal(new[] { "1", "1", "2" }, new[] { "paginaActualText", "TotalPaginasText", "totalElementosText" }.Select(c => Texto(pos, c)));
+        Assert.False(Activo(pos, "botonPaginaSiguiente"));
+    }
+
     [Theory]
     [InlineData("searchCodigo", "PF*", "PF-100 PF-200")]       // x*: empieza con
     [InlineData("searchCodigo", "*300", "DF-300")]             // *x: termina con

@@ -194,7 +194,7 @@ public class POSProductosHandler : MonoBehaviour
             .ToList();
         DataManager.Instance.productosFiltradosIds = productosActuales.Select(p => p.Id).ToList();
 
-        ActualizarPagina();
+        ListarProductos();
     }
     public void LimpiarFiltros()
     {
