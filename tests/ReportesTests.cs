@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static Tienda;
 
-// Reporte mensual de caja, clientes, categorías de servicios, registro de errores y botones de las filas.
+// Reporte mensual de caja, clientes, categorías de servicios, TestURI, registro de errores y botones de las filas.
 public class ReportesTests
 {
     [Fact]
@@ -52,6 +52,15 @@ public class ReportesTests
         var empresa = t.Datos.EmpresaConsultada;
         Assert.Equal(("76.222.333-4", "Repuestos Sur SpA", "Repuestos", "Osorno"), (empresa.rut_empresa, empresa.razon_social, empresa.giro, empresa.direccion.ciudad));
         Assert.Equal("Datos de empresa encontrados.", respuestas.Last());
+    }
+
+    [Fact]
+    public void TestUriRegistraLaListaDeLaRuta()
+    {
+        using var t = new Tienda();
+        var api = t.Get<ApiController>();
+        Hacer(() => api.StartCoroutine(api.TestURI("api/marcas")));
+        Assert.Contains(t.Registros, r => r.tipo == LogType.Log && r.mensaje.Contains("Varta"));
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 // Stand-in del back-end REST de la tienda (no es el back-end real): un HttpListener en 127.0.0.1 que atiende
 // las rutas que llama ApiController desde un almacén en memoria cargado de un archivo JSON, y hace el trabajo
-// de verdad (filtros, sumas, cambios). Respuestas con el sobre {success, error, mensaje, objetoGenerico}.
+// de verdad (filtros, sumas, cambios). Respuestas con el sobre {success, error, mensaje, objetoGenerico}, salvo un GET a api/<lista del archivo>.
 using System.Globalization;
 using System.Net;
 using System.Text;
@@ -74,10 +74,17 @@ public sealed class Servidor : IDisposable
 
     private void Responder(HttpListenerContext ctx)
     {
+        string ruta = ctx.Request.Url.AbsolutePath.Trim('/'), lista;
+        // Un GET a api/<lista del archivo de datos> responde esa lista sola, sin sobre (así la lee TestURI).
+        lock (candado) lista = ctx.Request.HttpMethod == "GET" && ruta.StartsWith("api/") ? (datos[ruta[4..]] as JsonArray)?.ToJsonString() : null;
+        if (lista != null)
+        {
+            Escribir(ctx, lista);
+            return;
+        }
         var sobre = new JsonObject { ["success"] = false, ["error"] = null, ["mensaje"] = null, ["objetoGenerico"] = null };
         try
         {
-            string ruta = ctx.Request.Url.AbsolutePath.Trim('/');
             string cuerpo = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
             JsonNode body = string.IsNullOrWhiteSpace(cuerpo) ? new JsonObject() : JsonNode.Parse(cuerpo, SinMayusculas);
             if (!rutas.TryGetValue(ruta, out var ruta_))
@@ -95,7 +102,12 @@ public sealed class Servidor : IDisposable
         }
         catch (Rechazo r) { sobre["error"] = r.Message; }
         catch (Exception e) { sobre["error"] = "Error del servidor: " + e.Message; }
-        byte[] salida = Encoding.UTF8.GetBytes(sobre.ToJsonString());
+        Escribir(ctx, sobre.ToJsonString());
+    }
+
+    private static void Escribir(HttpListenerContext ctx, string json)
+    {
+        byte[] salida = Encoding.UTF8.GetBytes(json);
         ctx.Response.ContentType = "application/json";
         ctx.Response.OutputStream.Write(salida);
         ctx.Response.Close();

@@ -65,7 +65,7 @@ namespace SimpleJSON
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => JsonSerializer.Serialize(AObjeto());
+        public override string ToString() => JsonSerializer.Serialize(AObjeto(), new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         internal abstract object AObjeto();
     }
 
