@@ -94,5 +94,6 @@ public sealed class Tienda : IDisposable
     {
         Motor.Reiniciar();
         api.Dispose();
+        Directory.Delete(Carpeta, true);
     }
 }
