@@ -153,30 +153,7 @@ public partial class ApiController : MonoBehaviour
         var model = new IdCreditoViewModel { IdCredito = idCredito };
         return EnviarSolicitud(HISTORIAL_CREDITO, RequestType.POST, model, response =>
         {
-            DataManager.Instance.HistorialCredito.Clear();
-
-            foreach (var item in response["objetoGenerico"].AsArray)
-            {
-                var json = (JSONNode)item.Value;
-
-                DataManager.Instance.HistorialCredito.Add(new HistorialCreditoResult
-                {
-                    Id = json["id"].AsInt,
-                    Fecha = DateTime.Parse(json["fecha"]),
-                    Monto = decimal.Parse(json["monto"]),
-                    IdDocumento = !string.IsNullOrEmpty(json["idDocumento"]) ? json["idDocumento"].AsInt : (int?)null,
-                    Comentario = json["comentario"],
-                    IdCredito = json["idCredito"].AsInt,
-                    IdSucursal = json["idSucursal"].AsInt,
-                    SucursalNombre = json["nombreSucursal"],
-                    IdCajero = json["idCajero"].AsInt,
-                    CajeroNombre = json["nombreCajero"],
-                    RutCliente = json["rutCliente"],
-                    NombreCliente = json["nombreCliente"],
-                    TipoMovimientoNombre = json["tipoMovimientoNombre"]
-                });
-            }
-
+            DataManager.Instance.HistorialCredito = Leer<List<HistorialCreditoResult>>(response["objetoGenerico"]);
             RespuestaHistorialCredito.Raise();
         });
     }

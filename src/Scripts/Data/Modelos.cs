@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 // Modelos y view models que usan las pantallas y el ApiController.
 
@@ -315,9 +316,9 @@ public class HistorialCreditoResult
     public string Comentario;
     public int IdCredito;
     public int IdSucursal;
-    public string SucursalNombre;
+    [JsonProperty("nombreSucursal")] public string SucursalNombre;
     public int IdCajero;
-    public string CajeroNombre;
+    [JsonProperty("nombreCajero")] public string CajeroNombre;
     public string RutCliente;
     public string NombreCliente;
     public string TipoMovimientoNombre;
