@@ -65,7 +65,9 @@ namespace SimpleJSON
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => JsonSerializer.Serialize(AObjeto(), new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
+        // Como SimpleJSON, deja el texto no ASCII tal cual.
+        private static readonly JsonSerializerOptions Opciones = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+        public override string ToString() => JsonSerializer.Serialize(AObjeto(), Opciones);
         internal abstract object AObjeto();
     }
 
