@@ -84,11 +84,7 @@ public sealed class Tienda : IDisposable
         pantalla.GetType().GetField("elementosPorPagina", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(pantalla, n);
 
     /// <summary>Las filas que muestra la lista de una pantalla (sin el encabezado).</summary>
-    public static List<T> Filas<T>(Component pantalla) where T : Component
-    {
-        var contenedor = Motor.CamposDelInspector(pantalla.GetType()).Select(f => f.GetValue(pantalla)).OfType<Transform>().First();
-        return Enumerable.Range(1, contenedor.childCount - 1).Select(i => contenedor.GetChild(i).gameObject.GetComponent<T>()).ToList();
-    }
+    public static List<T> Filas<T>(Component pantalla) where T : Component => Consola.Filas(pantalla).Cast<T>().ToList();
 
     public void Dispose()
     {

@@ -85,7 +85,7 @@ public sealed class Consola
     }
 
     // Las filas de la lista de una pantalla: los hijos de su contenedor, sin el encabezado.
-    private static List<Component> Filas(Component pantalla)
+    public static List<Component> Filas(Component pantalla)
     {
         var contenedor = Motor.CamposDelInspector(pantalla.GetType()).Select(f => f.GetValue(pantalla)).OfType<Transform>().FirstOrDefault();
         var filas = new List<Component>();
