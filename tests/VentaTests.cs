@@ -210,5 +210,11 @@ public class VentaTests
         Hacer(primera.EliminarFila);
         Assert.Single(Filas<FilaImporte>(pagos));
         Assert.Equal(("5.000", "20.000"), (Texto(pagos, "TotalPagado_Text"), Texto(pagos, "Restante_Text")));
+
+        // Un dígito escrito tras el punto de miles: el caret queda justo después de él.
+        var abono = Filas<FilaImporte>(pagos)[0].AbonoInput;
+        abono.stringPosition = 3;
+        abono.text = "5.1000";
+        Assert.Equal(("51.000", 2), (abono.text, abono.stringPosition));
     }
 }

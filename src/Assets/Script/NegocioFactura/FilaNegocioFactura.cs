@@ -376,11 +376,15 @@ public class FilaNegocioFactura : MonoBehaviour
             field = parsedValue;
             string formatted = field.ToString("N0", new CultureInfo("es-CL"));
 
-            // Ajustar la posición del caret por el cambio de longitud
-            int lengthDelta = formatted.Length - digitsOnly.Length;
+            // Ajustar la posición del caret: queda tras los mismos dígitos que tenía delante
+            int digitosAntes = 0;
+            for (int i = 0; i < oldCaretPosition && i < text.Length; i++)
+                if (char.IsDigit(text[i])) digitosAntes++;
 
             inputField.text = formatted;
-            int newCaretPosition = oldCaretPosition + lengthDelta;
+            int newCaretPosition = 0;
+            while (digitosAntes > 0 && newCaretPosition < formatted.Length)
+                if (char.IsDigit(formatted[newCaretPosition++])) digitosAntes--;
 
             // Asegurarse de que el caret esté dentro del rango válido
             inputField.stringPosition = Mathf.Clamp(newCaretPosition, 0, inputField.text.Length);

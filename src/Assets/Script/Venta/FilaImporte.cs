@@ -64,13 +64,17 @@ public class FilaImporte : MonoBehaviour
             abono = parsedValue;
             string formatted = parsedValue.ToString("N0", new CultureInfo("es-CL"));
 
-            // Calculamos cuántos puntos se añadieron/eliminaron
-            int deltaDots = formatted.Length - digitsOnly.Length;
+            // Contamos los dígitos que había delante del caret
+            int digitosAntes = 0;
+            for (int i = 0; i < originalCaretPos && i < text.Length; i++)
+                if (char.IsDigit(text[i])) digitosAntes++;
 
             AbonoInput.text = formatted;
 
-            // Ajustamos el caret para no mover el cursor al escribir
-            int newCaretPos = originalCaretPos + deltaDots;
+            // Ajustamos el caret para no mover el cursor al escribir: queda tras los mismos dígitos
+            int newCaretPos = 0;
+            while (digitosAntes > 0 && newCaretPos < formatted.Length)
+                if (char.IsDigit(formatted[newCaretPos++])) digitosAntes--;
             AbonoInput.stringPosition = Mathf.Clamp(newCaretPos, 0, AbonoInput.text.Length);
         }
         else
