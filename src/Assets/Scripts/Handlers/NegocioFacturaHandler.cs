@@ -97,6 +97,7 @@ public class NegocioFacturaHandler : MonoBehaviour
         FacturaPanel.SetActive(true);
         negociosDesdeFactura = true;
         NegociosAConsultar.IdSucursal = DataManager.Instance.sucursalActual.id;
+        NegociosAConsultar.IdProductos.Clear();
         foreach (var i in itemsEnFactura)
         {
             NegociosAConsultar.IdProductos.Add(i.Codigo.Value);
@@ -174,6 +175,8 @@ public class NegocioFacturaHandler : MonoBehaviour
                 Variacion = f.GetVariacionPorcentaje(),
                 Margen = float.TryParse(f.margen_Input.text, NumberStyles.Any, new CultureInfo("es-CL"), out var m) ? m : 0f,
                 PrecioFinal = f.GetPrecioFinal(),
+                Iva = f.GetIVA(),
+                Neto = f.GetNeto(),
                 PrecioUnitario = f.GetPrecioUnitario(),
                 CostoTotal = f.GetCostoTotal(),
                 Sugerido = f.sugerido_Input != null
@@ -423,7 +426,7 @@ public class NegocioFacturaHandler : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', '.') + ".";
             Modal.Raise(warning);
             OffCargaScreen.Raise();
             
@@ -458,7 +461,7 @@ public class NegocioFacturaHandler : MonoBehaviour
 
             if (f.GetPrecioFinal() < f.GetCostoTotal())
             {
-                warning = warning + " el precio final de" + f.codigoInterno + " no puede ser menor a su costo total. ";
+                warning = warning + " el precio final de " + f.codigoInterno + " no puede ser menor a su costo total. ";
                 control = false;
                 return control;
             }
@@ -467,6 +470,31 @@ public class NegocioFacturaHandler : MonoBehaviour
             c.Iva = f.GetIVA();
             c.Neto = f.GetNeto();
             CargaDePrecios.Add(c);
+        }
+
+        // Los items de las otras páginas, con lo guardado en cache al cambiar de página
+        foreach (Item item in itemsEnFactura.Where(i => FilasUI.All(f => f.idProducto != i.Codigo.Value)))
+        {
+            if (!cacheFilas.TryGetValue(item.Codigo.Value, out var datos) || datos.PrecioFinal == 0)
+            {
+                warning = warning + " el precio de " + item.CodigoInterno + " no puede ser 0. ";
+                return false;
+            }
+
+            if (datos.PrecioFinal < datos.CostoTotal)
+            {
+                warning = warning + " el precio final de " + item.CodigoInterno + " no puede ser menor a su costo total. ";
+                return false;
+            }
+
+            CargaDePrecios.Add(new NegocioFacturaCargaViewModel
+            {
+                IdProducto = item.Codigo.Value, IdSucursal = DataManager.Instance.sucursalActual.id,
+                Flete = datos.FleteValor, FletePorcentaje = datos.Flete, LeyRep = datos.LeyRepValor,
+                LeyRepPorcentaje = datos.LeyRep, CreditoPorcentaje = datos.Credito, CostoFacturaNeto = datos.PrecioUnitario,
+                CostoTotal = datos.CostoTotal, VariacionPorcentaje = datos.Variacion, PrecioFinal = datos.PrecioFinal,
+                Iva = datos.Iva, Neto = datos.Neto
+            });
         }
 
         return control;
@@ -500,6 +528,8 @@ public class NegocioFacturaHandler : MonoBehaviour
         public float Variacion;
         public float Margen;
         public decimal PrecioFinal;
+        public decimal Iva;
+        public decimal Neto;
         public decimal PrecioUnitario;
         public decimal CostoTotal;
         public decimal Sugerido;
