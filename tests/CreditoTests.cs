@@ -67,10 +67,11 @@ public class CreditoTests
     }
 
     [Theory]
-    [InlineData("", "", "Revisar los siguientes valores :  Debe ingresar el comprobante y medio de pago,El monto del cupo no es valido,El monto del cupo no es válido,.")]
-    [InlineData("Efectivo", "abc", "Revisar los siguientes valores : El monto del cupo no es valido,El monto del cupo no es válido,.")]
-    [InlineData("Efectivo", "40.001", "Revisar los siguientes valores : El abono no puede superar la deuda actual de $40,000,.")]
-    [InlineData("Efectivo", "-5", "Revisar los siguientes valores : El monto debe ser mayor que cero,.")]
+    [InlineData("", "", "Revisar los siguientes valores :  Debe ingresar el comprobante y medio de pago,El monto del cupo no es valido.")]
+    [InlineData("Efectivo", "abc", "Revisar los siguientes valores : El monto del cupo no es valido.")]
+    [InlineData("Efectivo", "1-2", "Revisar los siguientes valores : El monto del cupo no es válido.")]
+    [InlineData("Efectivo", "40.001", "Revisar los siguientes valores : El abono no puede superar la deuda actual de $40,000.")]
+    [InlineData("Efectivo", "-5", "Revisar los siguientes valores : El monto debe ser mayor que cero.")]
     public void ElAbonoRechazaLoQueElCodigoRevisa(string comentario, string monto, string aviso)
     {
         using var t = new Tienda();

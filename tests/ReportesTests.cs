@@ -88,6 +88,12 @@ public class ReportesTests
         vista.gameObject.SetActive(false);
         t.Abrir<VistaCategoriaServicios>();
         Assert.Equal(new[] { "Seleccione", "Frenos y discos", "Baterías" }, dropdown.options);
+
+        vista.gameObject.SetActive(false);
+        t.Datos.tiposServicios = null;   // aún sin tipos de servicio
+        t.Abrir<VistaCategoriaServicios>();
+        Assert.Equal("No hay Categorias disponibles", Texto(vista, "OutConsultaText"));
+        Assert.Equal(new[] { "Seleccione" }, dropdown.options);
     }
 
     [Fact]

@@ -22,6 +22,10 @@ public class VentaTests
             new[] { primera.Numero, primera.CodProveedor, primera.Descripcion, primera.Marca, primera.NParte, primera.Medida, primera.Stock, primera.Ubicacion, primera.Precio }.Select(x => x.text));
         Assert.Equal("No ingresada", filas[2].NParte.text);
         Assert.Equal("5", Texto(pos, "totalElementosText"));
+
+        t.Datos.productosVenta[0].TotalStock = null;   // sin stock informado
+        Hacer(pos.ActualizarListaProductos);
+        Assert.Equal("N/A", Filas<FilaProductoVenta>(pos)[0].Stock.text);
     }
 
     [Fact]
@@ -69,6 +73,7 @@ public class VentaTests
     [InlineData("searchInputField", "60*blue", "BA-400")]      // a*b
     [InlineData("searchMedida", "\"60ah\"", "BA-400")]         // "exacto"
     [InlineData("searchMedida", "\"0ah\"", "")]
+    [InlineData("searchMedida", "\"", "")]                     // una comilla sola (al empezar a escribir "exacto")
     [InlineData("searchMedida", "0ah", "BA-400 BA-450")]
     [InlineData("searchMarca", "varta", "BA-400 BA-450")]
     [InlineData("searchInputField", "brasil", "PF-100 DF-300")]   // origen

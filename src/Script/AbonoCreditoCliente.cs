@@ -44,7 +44,7 @@ public class AbonoCreditoCliente : MonoBehaviour
         }
         else
         {
-            warning = warning.Substring(0, warning.Length - 1) + ".";
+            warning = warning.TrimEnd(' ', ',') + ".";
             Modal.Raise(warning);
         }
     }
@@ -72,7 +72,7 @@ public class AbonoCreditoCliente : MonoBehaviour
         // Validar el valor del stock que está en string
         if (StockAbono != "")
         {
-            Abono.Monto = decimal.Parse(StockAbono);
+            decimal.TryParse(StockAbono, out Abono.Monto);
         }
         else
         {
@@ -100,7 +100,7 @@ public class AbonoCreditoCliente : MonoBehaviour
                 Abono.Monto = montoAbono;
             }
         }
-        else
+        else if (StockAbono != "")
         {
             warning += "El monto del cupo no es válido, ";
             valid = false;

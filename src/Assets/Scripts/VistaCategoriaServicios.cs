@@ -61,7 +61,7 @@ public class VistaCategoriaServicios : MonoBehaviour
         }
 
         //Poblar las opciones del dropdown con los datos obatenidos
-        foreach (TipoServicio tipoServicio in tipoServicios)
+        foreach (TipoServicio tipoServicio in tipoServicios ?? new List<TipoServicio>())
         {
             DropdownOption option = new DropdownOption(
                     tipoServicio.TipoServicioNombre,

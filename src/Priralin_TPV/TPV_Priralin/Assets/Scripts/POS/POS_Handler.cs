@@ -267,7 +267,7 @@ public class POSProductosHandler : MonoBehaviour
     {
         //Coincidencia exacta con comillas
 
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length > 1 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exactPattern = pattern.Substring(1, pattern.Length - 2);
             string escapedPattern = "^" + Regex.Escape(exactPattern).Replace("\\*", ".*") + "$";
@@ -463,7 +463,7 @@ public class POSProductosHandler : MonoBehaviour
         f.Stock.text = p.TotalStock.HasValue ? p.TotalStock.Value.ToString() : "N/A";
         f.Ubicacion.text = p.NombreUbicacion ?? "N/A";
         f.Precio.text = p.Precio.ToString("N0", CultureInfo.GetCultureInfo("es-ES")); 
-        f.StockAmount = p.TotalStock.Value;
+        f.StockAmount = p.TotalStock.GetValueOrDefault();
         if (p.IdUbicacionStock.HasValue)
         {
             f.SetIdUbicacionStock(p.IdUbicacionStock.Value);
