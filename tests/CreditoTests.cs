@@ -64,6 +64,11 @@ public class CreditoTests
 
         Hacer(() => t.Get<ApiController>().ActualizarCupoCredito(new ActualizarCupoCreditoViewModel { IdCredito = 99, Cupo = 1 }));
         Assert.Equal("No existe el crédito 99.", t.Modales.Last());
+
+        // En un equipo chileno (coma decimal) los montos con punto del back-end se leen igual.
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("es-CL");
+        Hacer(() => t.Get<ApiController>().ActualizarCupoCredito(new ActualizarCupoCreditoViewModel { IdCredito = 1, Cupo = 150000.4m }));
+        Assert.Equal("150.000", Texto(Consultar(t, "5.555.555-5"), "CupoTotal"));
     }
 
     [Theory]
@@ -126,6 +131,13 @@ public class CreditoTests
         Assert.Empty(Filas<FilaAbonoCredito>(reporte));
         Assert.Equal(("Total Abonos del día 09 de septiembre:", "No hay movimientos de Credito.", "$0"),
             (Texto(reporte, "Titulo_TotalDeAbonos"), Texto(reporte, "AbonosCredito_OutText"), Texto(reporte, "TotalDeAbonos")));
+
+        // En un equipo chileno (coma decimal) el monto con punto del back-end se lee igual.
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("es-CL");
+        Hacer(() => t.Get<ApiController>().AbonarCupoCredito(new AbonarCupoCreditoViewModel { IdCredito = 1, Monto = 2500.4m, Comentario = "Vuelto", IdCajero = 1, IdSucursal = 1 }));
+        Escribir(reporte, "DiaDate", DateTime.Today.ToString("dd-MM-yyyy"));
+        Hacer(reporte.SolicitarAbonosDia);
+        Assert.Equal("2500", Filas<FilaAbonoCredito>(reporte).Single().MontoAbono.text);
     }
 
     [Fact]

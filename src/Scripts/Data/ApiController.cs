@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using SimpleJSON;
 using System.Collections.Generic;
+using System.Globalization;
 
 public partial class ApiController : MonoBehaviour
 {
@@ -379,7 +380,7 @@ public partial class ApiController : MonoBehaviour
                 {
                     Id = json["id"].AsInt,
                     Fecha = DateTime.Parse(json["fecha"]),
-                    Monto = decimal.Parse(json["monto"]),
+                    Monto = decimal.Parse(json["monto"], CultureInfo.InvariantCulture),
                     IdDocumento = !string.IsNullOrEmpty(json["idDocumento"]) ? json["idDocumento"].AsInt : (int?)null,
                     Comentario = json["comentario"],
                     IdCredito = json["idCredito"].AsInt,
@@ -452,7 +453,7 @@ public partial class ApiController : MonoBehaviour
                 {
                     Id = json["id"].AsInt,
                     Fecha = DateTime.Parse(json["fecha"]),
-                    Monto = decimal.Parse(json["monto"]),
+                    Monto = decimal.Parse(json["monto"], CultureInfo.InvariantCulture),
                     IdDocumento = !string.IsNullOrEmpty(json["idDocumento"]) ? json["idDocumento"].AsInt : (int?)null,
                     Comentario = json["comentario"],
                     IdCredito = json["idCredito"].AsInt,
@@ -566,9 +567,9 @@ public partial class ApiController : MonoBehaviour
                     rutCliente = json["rutCliente"],
                     nombreCliente = json["nombreCliente"],
                     idCredito = json["idCredito"].AsInt,
-                    cupoUtilizado = decimal.Parse(json["cupoUtilizado"]),
+                    cupoUtilizado = decimal.Parse(json["cupoUtilizado"], CultureInfo.InvariantCulture),
                     fechaUltimoUso = DateTime.Parse(json["fechaUltimoUso"]),
-                    montoUltimoUso = decimal.Parse(json["montoUltimoUso"]),
+                    montoUltimoUso = decimal.Parse(json["montoUltimoUso"], CultureInfo.InvariantCulture),
                     idDocumento = json["idDocumento"].AsInt,
                     idCajero = json["idCajero"].AsInt,
                     nombreCajero = json["nombreCajero"],
@@ -768,9 +769,9 @@ public partial class ApiController : MonoBehaviour
                 ClientePoseeCredito = objetoGenerico["clientePoseeCredito"].AsBool,
                 ClienteIdTipoCliente = objetoGenerico["clienteIdTipoCliente"].AsInt,
                 IdCredito = objetoGenerico["idCredito"].AsInt,
-                Cupo = decimal.Parse(objetoGenerico["cupo"].Value),
-                CupoUtilizado = decimal.Parse(objetoGenerico["cupoUtilizado"].Value),
-                VencimientoPeriodo = decimal.Parse(objetoGenerico["vencimientoPeriodo"].Value),
+                Cupo = decimal.Parse(objetoGenerico["cupo"].Value, CultureInfo.InvariantCulture),
+                CupoUtilizado = decimal.Parse(objetoGenerico["cupoUtilizado"].Value, CultureInfo.InvariantCulture),
+                VencimientoPeriodo = decimal.Parse(objetoGenerico["vencimientoPeriodo"].Value, CultureInfo.InvariantCulture),
                 CreditoFechaAlta = !string.IsNullOrEmpty(objetoGenerico["creditoFechaAlta"].Value)
                                  ? DateTime.Parse(objetoGenerico["creditoFechaAlta"].Value)
                                  : (DateTime?)null,
@@ -781,7 +782,7 @@ public partial class ApiController : MonoBehaviour
                                  ? DateTime.Parse(objetoGenerico["creditoFechaModificacion"].Value)
                                  : (DateTime?)null,
                 DiaPago = objetoGenerico["diaPago"].AsInt,
-                Interez = !string.IsNullOrEmpty(objetoGenerico["interez"].Value) ? float.Parse(objetoGenerico["interez"].Value) : (float?)null
+                Interez = !string.IsNullOrEmpty(objetoGenerico["interez"].Value) ? float.Parse(objetoGenerico["interez"].Value, CultureInfo.InvariantCulture) : (float?)null
             };
 
             DataManager.Instance.CreditoClienteConsultado = nuevoCliente;
