@@ -69,6 +69,8 @@ public partial class ApiController : MonoBehaviour
             catch (Exception e)
             {
                 Debug.Log("Error " + e);
+                OffCargaScreen.Raise();
+                Modal.Raise(" Error : " + e.Message);
             }
         }
         catch (Exception e)
@@ -154,6 +156,8 @@ public partial class ApiController : MonoBehaviour
             catch (Exception e)
             {
                 Debug.Log("Error " + e);
+                OffCargaScreen.Raise();
+                Modal.Raise(" Error : " + e.Message);
             }
         }
         catch (Exception e)
@@ -253,10 +257,9 @@ public partial class ApiController : MonoBehaviour
 
         yield return ClientesRequest.SendWebRequest();
 
-        var N = (JSONArray)JSON.Parse(ClientesRequest.downloadHandler.text);
-
         try
         {
+            var N = (JSONArray)JSON.Parse(ClientesRequest.downloadHandler.text);
             Debug.Log(N);
         }
         catch (Exception e)
@@ -323,6 +326,7 @@ public partial class ApiController : MonoBehaviour
             catch (Exception e)
             {
                 Debug.Log("Error " + e);
+                OffCargaScreen.Raise();
                 Modal.Raise("Error " + e);
             }
         }
@@ -700,6 +704,7 @@ public partial class ApiController : MonoBehaviour
             catch (Exception e)
             {
                 Debug.Log("Error al deserializar cliente actualizado: " + e);
+                OffCargaScreen.Raise();
                 Modal.Raise("Error al procesar cliente actualizado: " + e.Message);
             }
         }
