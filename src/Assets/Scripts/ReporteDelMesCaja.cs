@@ -156,10 +156,14 @@ public class ReporteDelMesCaja : MonoBehaviour
         if (importesActuales.Count == 0)
         {
             RespuestaConsulta($"0 Ventas encontradas.");
+            InicializarPaginacion(0);
+            paginaActualText.text = TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
         }
 
         else
         {
+            OutConsultaText.text = "";
 
             InicializarPaginacion(importesActuales.Count);
             ActualizarPagina();

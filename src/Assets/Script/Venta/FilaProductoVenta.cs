@@ -26,6 +26,7 @@ public class FilaProductoVenta : MonoBehaviour
     int idProducto;
 
     int idUbicacionStock;
+    Color? colorAntesDelDestello;
     private void OnEnable()
     {
         DataManager.Instance.OnStockChanged += HandleStockChanged;
@@ -75,10 +76,11 @@ public class FilaProductoVenta : MonoBehaviour
 
     IEnumerator FlashBackground()
     {
-        Color original = Background.color;
+        Color original = colorAntesDelDestello ??= Background.color;
         Background.color = Color.yellow;
         yield return new WaitForSeconds(0.2f);
         Background.color = original;
+        colorAntesDelDestello = null;
     }
 
 

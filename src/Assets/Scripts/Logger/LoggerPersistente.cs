@@ -5,12 +5,12 @@ using UnityEngine;
 public class LoggerPersistente : MonoBehaviour
 {
     private string rutaArchivo;
+    private readonly object candado = new object();
 
     void Awake()
     {
         rutaArchivo = Path.Combine(Application.persistentDataPath, "crash_log.txt");
 
-        Application.logMessageReceived += RegistrarLog;
         Application.logMessageReceivedThreaded += RegistrarLog;
 
         EscribirLog("== INICIO DE SESIÓN - " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ==");
@@ -28,7 +28,7 @@ public class LoggerPersistente : MonoBehaviour
     {
         try
         {
-            File.AppendAllText(rutaArchivo, mensaje + "\n\n");
+            lock (candado) File.AppendAllText(rutaArchivo, mensaje + "\n\n");
         }
         catch (Exception e)
         {
@@ -38,7 +38,6 @@ public class LoggerPersistente : MonoBehaviour
 
     void OnDestroy()
     {
-        Application.logMessageReceived -= RegistrarLog;
         Application.logMessageReceivedThreaded -= RegistrarLog;
     }
 }

@@ -75,6 +75,7 @@ public class POSProductosHandler : MonoBehaviour
         searchCodigo.onValueChanged.RemoveListener(OnCambioBusquedaCodigo);
         searchMarca.onValueChanged.RemoveAllListeners();
         searchMedida.onValueChanged.RemoveAllListeners();
+        FiltroCategorias.onValueChanged.RemoveAllListeners();
     }
 
     private void OnCambioBusquedaGeneral(string a) { AplicarFiltros(); }
@@ -367,6 +368,9 @@ public class POSProductosHandler : MonoBehaviour
         if (productosActuales.Count == 0)
         {
             RespuestaConsulta("0 Productos encontrados.");
+            InicializarPaginacion(0);
+            paginaActualText.text = TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
             return;
         }
 
