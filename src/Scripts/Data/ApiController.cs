@@ -378,7 +378,7 @@ public partial class ApiController : MonoBehaviour
 
             foreach (var item in resultadosArray)
             {
-                var json = (JSONNode)item.Value;
+                var json = item.Value;
 
                 HistorialCreditoResult resultado = new HistorialCreditoResult
                 {
@@ -451,7 +451,7 @@ public partial class ApiController : MonoBehaviour
 
             foreach (var item in resultadosArray)
             {
-                var json = (JSONNode)item.Value;
+                var json = item.Value;
 
                 HistorialCreditoResult resultado = new HistorialCreditoResult
                 {
@@ -563,7 +563,7 @@ public partial class ApiController : MonoBehaviour
 
             foreach (var item in resultadosArray)
             {
-                var json = (JSONNode)item.Value;
+                var json = item.Value;
 
                 ClienteDeudorCreditoViewModel cliente = new ClienteDeudorCreditoViewModel
                 {
