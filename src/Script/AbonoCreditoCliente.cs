@@ -55,7 +55,7 @@ public class AbonoCreditoCliente : MonoBehaviour
         warning = "Revisar los siguientes valores : ";
 
         string comentario = Comentario_field.GetInput();
-        string StockAbono = Abono_field.GetValue();
+        string textoAbono = Abono_field.GetValue();
 
 
         // Validar si el comentario está vacío
@@ -69,10 +69,10 @@ public class AbonoCreditoCliente : MonoBehaviour
             valid = false;
         }
 
-        // Validar el valor del stock que está en string
-        if (StockAbono != "")
+        // Validar el monto del abono, que está en string
+        if (textoAbono != "")
         {
-            decimal.TryParse(StockAbono, out Abono.Monto);
+            decimal.TryParse(textoAbono, out Abono.Monto);
         }
         else
         {
@@ -82,7 +82,7 @@ public class AbonoCreditoCliente : MonoBehaviour
 
         decimal montoAbono;
 
-        if (!string.IsNullOrWhiteSpace(StockAbono) && decimal.TryParse(StockAbono, out montoAbono))
+        if (!string.IsNullOrWhiteSpace(textoAbono) && decimal.TryParse(textoAbono, out montoAbono))
         {
             // Validar que no supere la deuda actual
             if (montoAbono > creditoCliente.CupoUtilizado)
@@ -100,7 +100,7 @@ public class AbonoCreditoCliente : MonoBehaviour
                 Abono.Monto = montoAbono;
             }
         }
-        else if (StockAbono != "")
+        else if (textoAbono != "")
         {
             warning += "El monto del cupo no es válido, ";
             valid = false;

@@ -115,10 +115,10 @@ public class ReporteDeCreditos : MonoBehaviour
 
         for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), ClientesConDeudaResults.Count); i++)
         {
-            var abono = ClientesConDeudaResults[i];
+            var deuda = ClientesConDeudaResults[i];
             FilaDeudaCredito fila = Instantiate(filaDeudaCredito, ColumnTransform);
             int posicionEnPagina = i + 1;
-            PopulateDatosCredito(posicionEnPagina, fila, abono);
+            PopulateDatosCredito(posicionEnPagina, fila, deuda);
 
             fila.Background.color = (i % 2 == 0) ? evenColor : oddColor;
 

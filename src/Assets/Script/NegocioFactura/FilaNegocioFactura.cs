@@ -270,9 +270,9 @@ public class FilaNegocioFactura : MonoBehaviour
 
         CostoTotal_Input.text = costoTotal.ToString("N0", new CultureInfo("es-CL"));
 
-        decimal IVA = 0.19m;
+        decimal IVArate = 0.19m;
 
-        precioSugerido = costoTotal * (1 + (decimal)margen / 100) * (1 + IVA);
+        precioSugerido = costoTotal * (1 + (decimal)margen / 100) * (1 + IVArate);
         precioSugerido = Math.Ceiling(precioSugerido / 1000) * 1000;
 
         sugerido_Input.readOnly = false;
