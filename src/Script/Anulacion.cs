@@ -29,7 +29,6 @@ public class Anulacion : MonoBehaviour
             DataManager.Instance.Credenciales != null &&
             DataManager.Instance.documentoConsultado != null)
         {
-            int nCaja = DataManager.Instance.Credenciales.id;
             NombreCajero.text = DataManager.Instance.Credenciales.nombre;
             Cliente.text = DataManager.Instance.documentoConsultado.NombreReceptor;
             NDocumento.text = DataManager.Instance.documentoConsultado.NumeroDocumento.ToString();

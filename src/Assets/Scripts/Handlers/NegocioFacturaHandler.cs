@@ -131,7 +131,6 @@ public class NegocioFacturaHandler : MonoBehaviour
         NegociosAConsultar.IdProductos.Clear();
         
         // 3. Iterar sobre la lista de IDs filtrados y añadirlos al DTO
-        // Nota: Se usa DataManager.Instance.productosFiltradosIds directamente.
         foreach (var idProducto in DataManager.Instance.productosFiltradosIds)
         {
             NegociosAConsultar.IdProductos.Add(idProducto);
